@@ -24,8 +24,8 @@ namespace VALNENIX.Reporting
         private int m_LastError;
 
         /// <summary>
-        /// Read-only. Only the nLastError constructors set it, so a value of 0 cannot tell "no code
-        /// given" apart from a code of 0.
+        /// Read-only. The nLastError constructors set it and the serialization constructor restores it,
+        /// so a value of 0 cannot tell "no code given" apart from a code of 0.
         /// </summary>
         public int LastError
         {
@@ -81,6 +81,7 @@ namespace VALNENIX.Reporting
         // This constructor is needed for serialization. 
         protected VALNENIXException(SerializationInfo info, StreamingContext context) : base(info, context) 
         {
+            m_LastError = info.GetInt32("LastError");
 
         }
 

@@ -57,7 +57,7 @@ namespace VALNENIX.Configuration
             EventWaitHandle ConfigEvent = CreateValnenixEvent(out bCreatedNew);
             if (ConfigEvent == null)
             {
-                VALNENIXLogger.LogVALNENIXEvent("GALRETIA_CONFIGURATION_ERROR", EventLogEntryType.Error);
+                VALNENIXLogger.LogVALNENIXEvent("CTX_CONFIGURATION_FAILURE", EventLogEntryType.Error);
                 return;
             }
             try
@@ -120,11 +120,11 @@ namespace VALNENIX.Configuration
             }
             catch (ObjectDisposedException ex)
             {
-                VALNENIXLogger.LogVALNENIXEvent("GALRETIA_CONFIGURATION_EXCEPTION", EventLogEntryType.Error, ex.ToString(), ex.Message);
+                VALNENIXLogger.LogVALNENIXEvent("CTX_CONFIGURATION_EXCEPTION", EventLogEntryType.Error, ex.ToString(), ex.Message);
             }
             catch (System.Threading.AbandonedMutexException ex)
             {                
-                VALNENIXLogger.LogVALNENIXEvent("GALRETIA_CONFIGURATION_EXCEPTION", EventLogEntryType.Error, ex.ToString(), ex.Message);
+                VALNENIXLogger.LogVALNENIXEvent("CTX_CONFIGURATION_EXCEPTION", EventLogEntryType.Error, ex.ToString(), ex.Message);
             }
             VALNENIXLogger.TraceExit();
         }

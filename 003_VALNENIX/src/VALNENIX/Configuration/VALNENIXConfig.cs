@@ -128,4 +128,34 @@ namespace VALNENIX.Configuration
         /// <param name="bEnableValnenix">Valnenix Enabled flag</param>
         void ValnenixConfigChangedCallback(ReadOnlyCollection<IValnenixConfig> valnenixConfigurations, bool bEnableValnenix);
     }
+
+    /// <summary>
+    /// One VALNENIX test configuration, as read from the policy or from the farm
+    /// </summary>
+    public class ValnenixConfig : IValnenixConfig
+    {
+        /// <inheritdoc/>
+        public string Name { get; set; }
+
+        /// <inheritdoc/>
+        public string Description { get; set; }
+
+        /// <inheritdoc/>
+        public string Path { get; set; }
+
+        /// <inheritdoc/>
+        public string Arguments { get; set; }
+
+        /// <inheritdoc/>
+        public int Timeout { get; set; }
+
+        /// <inheritdoc/>
+        public int Interval { get; set; }
+
+        /// <inheritdoc/>
+        public int Threshold { get; set; }
+
+        /// <inheritdoc/>
+        public int ActionId { get; set; }
+    }
 }

@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using VALNENIX.Configuration;
+using Xunit;
+
+namespace VALNENIX.Tests
+{
+    /// <summary>
+    /// One manager for the whole test process: under Mono a second one that finds the named event
+    /// made and unsignalled asks ServiceController, which is not implemented.
+    /// </summary>
+    public class ImaManagerFixture : IDisposable
+    {
+        public readonly RecordingCallback Callback = new RecordingCallback();
+        public readonly ImaConfigurationManager Manager;
+
+        public ImaManagerFixture()
+        {
+            Manager = new ImaConfigurationManager(Callback);
+        }
+
+        public void Dispose()
+        {
+            Manager.StopConfigurationManager();
+        }
+    }
+
+    public class ImaConfigurationTests : IClassFixture<ImaManagerFixture>
+    {
+        private static readonly string s_FarmFile = Path.GetFullPath(Environment.GetEnvironmentVariable("IMA_DATA_FILE"));
+        private const string TestA = "<Test name='A' file='a.exe' description='first' arguments='/x' interval='2' threshold='3' timeout='4' recoveryAction='StopServices' />";
+        private const string TestB = "<Test name='B' file='b.dll' interval='5' threshold='6' timeout='7' recoveryAction='AlertOnly' />";
+        private const string BadNumber = "<Test name='C' interval='often' recoveryAction='AlertOnly' />";
+
+        private readonly ImaManagerFixture m_Fixture;
+
+        public ImaConfigurationTests(ImaManagerFixture fixture)
+        {
+            m_Fixture = fixture;
+        }
+
+        private static void WriteFarm(string host, string enabled, string tests)
+        {
+            File.WriteAllText(s_FarmFile, "<Servers><Server name='other' enabled='true'>" + TestB + "</Server><Server name='" + host + "' enabled='" + enabled + "'>" + tests + "</Server></Servers>");
+        }
+
+        private string Names()
+        {
+            return string.Join(",", m_Fixture.Manager.ValnenixConfigurations.Select(c => c.Name));
+        }
+
+        [Fact]
+        public void LoadPushesThisHostsTestsAndTheSignalPushesTheNewSet()
+        {
+            RecordingCallback callback = m_Fixture.Callback;
+            WriteFarm(Dns.GetHostName(), "true", TestA + BadNumber);
+            int calls = callback.Calls;
+            m_Fixture.Manager.LoadValnenixConfigurations();
+            Assert.Equal(calls + 1, callback.Calls);
+            Assert.True(callback.Enabled);
+            IValnenixConfig a = callback.Configs.Single();
+            Assert.Equal("A|a.exe|first|/x|2|3|4|4", string.Join("|", a.Name, a.Path, a.Description, a.Arguments, a.Interval, a.Threshold, a.Timeout, a.ActionId));
+
+            WriteFarm(Dns.GetHostName(), "false", TestA + TestB);
+            using (EventWaitHandle change = new EventWaitHandle(false, EventResetMode.ManualReset, "GALRETIA_VALNENIX_CONFIG_CHANGE"))
+            {
+                change.Set();
+            }
+            Thread.Sleep(2000);
+            Assert.Equal(calls + 1, callback.Calls);
+            Assert.True(callback.WaitFor(c => c.Calls == calls + 2));
+            Assert.False(callback.Enabled);
+            Assert.Equal("A,B", string.Join(",", callback.Configs.Select(c => c.Name)));
+        }
+
+        [Fact]
+        public void MissingHostOrFarmFileKeepsTheOldSet()
+        {
+            WriteFarm(Dns.GetHostName(), "true", TestA);
+            m_Fixture.Manager.LoadValnenixConfigurations();
+            int calls = m_Fixture.Callback.Calls;
+
+            WriteFarm("not-" + Dns.GetHostName(), "true", TestB);
+            m_Fixture.Manager.LoadValnenixConfigurations();
+            Assert.Equal("A", Names());
+            File.Delete(s_FarmFile);
+            m_Fixture.Manager.LoadValnenixConfigurations();
+            Assert.Equal("A", Names());
+            Assert.Equal(calls, m_Fixture.Callback.Calls);
+        }
+    }
+}
