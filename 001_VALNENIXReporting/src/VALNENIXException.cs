@@ -18,8 +18,8 @@ namespace VALNENIX.Reporting
     public class VALNENIXException : Exception
     {
         /// <summary>
-        /// Holds the Win32-style error code passed to the two constructors that take nLastError; it
-        /// stays 0 for every other constructor.
+        /// Holds the Win32-style error code passed to the two constructors that take nLastError, or
+        /// restored by the serialization constructor; it stays 0 for every other constructor.
         /// </summary>
         private int m_LastError;
 
