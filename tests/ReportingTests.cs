@@ -87,11 +87,11 @@ namespace VALNENIX.Tests
         public void ExceptionReportsStopAtTheLimit()
         {
             VALNENIXLogger.ExceptionLogLimit = 1;
-            VALNENIXLogger.WriteExceptionContentsToFile(new InvalidOperationException("outer", new ArgumentException("inner")));
+            VALNENIXLogger.WriteExceptionContentsToFile(new InvalidOperationException("outer {x}", new ArgumentException("inner")));
             VALNENIXLogger.WriteExceptionContentsToFile(new InvalidOperationException("second"));
 
             string trace = m_Trace.ToString();
-            Assert.Contains("Exception Type: InvalidOperationException" + Environment.NewLine + "Source: " + Environment.NewLine + "Message: outer", trace);
+            Assert.Contains("Exception Type: InvalidOperationException" + Environment.NewLine + "Source: " + Environment.NewLine + "Message: outer {x}", trace);
             Assert.Contains("Exception Type: ArgumentException" + Environment.NewLine + "Source: " + Environment.NewLine + "Message: inner", trace);
             Assert.Contains("0 more exception reports may be logged.", trace);
             Assert.DoesNotContain("second", trace);

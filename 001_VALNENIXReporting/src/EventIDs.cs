@@ -32,7 +32,7 @@ namespace VALNENIX.Reporting
         // configuration event ids are int he 3000 to 4000 range
         public const int CTX_CONFIGURATION_FAILURE = 3001;
         public const int CTX_CONFIGURATION_EXCEPTION = 3002;
-        public const int CTX_CONFIGURATION_UNABLE_TO_VERIFY_SIGNATURE = 2003;
+        public const int CTX_CONFIGURATION_UNABLE_TO_VERIFY_SIGNATURE = 3003;
 
         // miscellaneous event ids are in the 4000 and up range
         public const int CTX_MISCELLANEOUS_FAILURE = 4001;

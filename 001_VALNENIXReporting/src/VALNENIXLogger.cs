@@ -470,7 +470,8 @@ namespace VALNENIX.Reporting
         {
             string strEntry = CreateExceptionLogContents( e );
 
-            Trace( strEntry );
+            // The report may hold braces, so it is passed as an argument and not as the format.
+            Trace( "{0}", strEntry );
 
             // The last argument is the number of reports still allowed after this one. For
             // example, with a limit of 5 on the 2nd call it is 5 - 2 = 3.
