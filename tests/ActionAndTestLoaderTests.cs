@@ -19,7 +19,7 @@ namespace VALNENIX.Tests
         }
     }
 
-    public class SampleHealthTest : IHCATest
+    public abstract class HealthTestBase : IHCATest
     {
         public void Run() { }
         public int Run(uint timeout) { return 0; }
@@ -30,6 +30,10 @@ namespace VALNENIX.Tests
         public string Config { get; set; }
         public ReadOnlyCollection<Type> GetInterfaces() { return null; }
         public void SetInterface(Type objType, object obj) { }
+    }
+
+    public class SampleHealthTest : HealthTestBase
+    {
     }
 
     public class ActionAndTestLoaderTests

@@ -97,10 +97,10 @@ namespace VALNENIX.Test
                 // The interface is matched by simple name, so a type implementing any interface
                 // called IHCATest passes this test, yet the cast below then throws
                 // InvalidCastException unless it is this one.
-                if (objType.GetInterface(@"IHCATest") != null)
+                if (!objType.IsAbstract && objType.GetInterface(@"IHCATest") != null)
                 {
-                    // Only the first matching type in GetTypes order is created, and it needs a
-                    // public parameterless constructor.
+                    // Only the first matching type in GetTypes order that is not abstract is
+                    // created, and it needs a public parameterless constructor.
                     IHCATest testHarness = (IHCATest) Activator.CreateInstance(objType);
                     return testHarness;
                 }
