@@ -44,9 +44,9 @@ namespace CitrixIMACOM
                 throw new COMException("The farm's data could not be read: " + e.Message);
             }
 
-            // The request declares utf-16 but comes as UTF-8 bytes, so the decoded string is parsed.
+            // The request's bytes are parsed as they come, in the encoding that they declare.
             XmlDocument keys = new XmlDocument();
-            keys.LoadXml(Encoding.UTF8.GetString(request));
+            keys.Load(new MemoryStream(request));
             XmlNodeList names = keys.SelectNodes("ServerKeys/ServerKey/ServerName");
 
             XmlDocument reply = new XmlDocument();

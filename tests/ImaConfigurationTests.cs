@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -90,6 +91,44 @@ namespace VALNENIX.Tests
             m_Fixture.Manager.LoadValnenixConfigurations();
             Assert.Equal("A", Names());
             Assert.Equal(calls, m_Fixture.Callback.Calls);
+        }
+    }
+
+    /// <summary>
+    /// Keeps the thread that pushed, then blocks it until it is interrupted.
+    /// </summary>
+    public class BlockingCallback : IValnenixConfigManagerCallback
+    {
+        public readonly ManualResetEvent Called = new ManualResetEvent(false);
+        public Thread Caller;
+
+        public void ValnenixConfigChangedCallback(ReadOnlyCollection<IValnenixConfig> valnenixConfigurations, bool bEnableValnenix)
+        {
+            Caller = Thread.CurrentThread;
+            Called.Set();
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+
+    public class ImaStopTests
+    {
+        [Fact]
+        public void StopDuringALoadEndsTheWatcherThread()
+        {
+            File.WriteAllText(Environment.GetEnvironmentVariable("IMA_DATA_FILE"), "<Servers><Server name='" + Dns.GetHostName() + "' enabled='true' /></Servers>");
+            BlockingCallback callback = new BlockingCallback();
+            using (EventWaitHandle change = new EventWaitHandle(false, EventResetMode.ManualReset, "GALRETIA_VALNENIX_CONFIG_CHANGE"))
+            {
+                // Signalled before the manager is made, so that it does not ask for the service's state.
+                change.Set();
+                ImaConfigurationManager manager = new ImaConfigurationManager(callback);
+                Assert.True(callback.Called.WaitOne(10000));
+                manager.StopConfigurationManager();
+                bool stopped = callback.Caller.Join(5000);
+                // A thread that swallowed the first stop waits for a signal again; this one ends it.
+                manager.StopConfigurationManager();
+                Assert.True(stopped);
+            }
         }
     }
 }

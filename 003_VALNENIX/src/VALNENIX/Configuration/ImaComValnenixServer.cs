@@ -31,7 +31,8 @@ namespace VALNENIX.Configuration
             string serverName;
 
             StringBuilder sb = new StringBuilder();
-            TextWriter tw = new StringWriter(sb);
+            // The request is sent as UTF-8 bytes, so its declaration must name UTF-8 as well.
+            TextWriter tw = new Utf8StringWriter(sb);
             XmlTextWriter xw = new XmlTextWriter(tw);
             try
             {
@@ -86,5 +87,20 @@ namespace VALNENIX.Configuration
         }
 
         #endregion
+
+        /// <summary>
+        /// A StringWriter that reports UTF-8, the encoding that the XML declaration names.
+        /// </summary>
+        private class Utf8StringWriter : StringWriter
+        {
+            public Utf8StringWriter(StringBuilder sb) : base(sb)
+            {
+            }
+
+            public override Encoding Encoding
+            {
+                get { return Encoding.UTF8; }
+            }
+        }
     }
 }

@@ -89,6 +89,7 @@ namespace VALNENIX.Configuration
                             {
                                 VALNENIXLogger.Error("VALNENIX::WaitForConfigurationChange. Unable to find IMAService status. Win32 error = {0}", ex.NativeErrorCode);
                             }
+                            sc.Close();
                         }
                         else
                         {
@@ -126,6 +127,7 @@ namespace VALNENIX.Configuration
             {                
                 VALNENIXLogger.LogVALNENIXEvent("CTX_CONFIGURATION_EXCEPTION", EventLogEntryType.Error, ex.ToString(), ex.Message);
             }
+            ConfigEvent.Close();
             VALNENIXLogger.TraceExit();
         }
 
@@ -176,8 +178,8 @@ namespace VALNENIX.Configuration
         }
 
         /// <summary>
-        /// Every failure is logged and swallowed. The previous settings stay in place, and the
-        /// callback is not called.
+        /// Every failure but an interrupt is logged and swallowed. The previous settings stay in
+        /// place, and the callback is not called.
         /// </summary>
         public void GetValnenixConfigurationsFromIma()
         {
@@ -268,6 +270,12 @@ namespace VALNENIX.Configuration
             {
                 VALNENIXLogger.Error("Valnenix.Configuration::ExecutionEngineException occured. Message = {0}", eex.Message.ToString());
                 return;
+            }
+            catch (ThreadInterruptedException)
+            {
+                // A stop that arrives during a load must reach the watcher loop, so it is not
+                // swallowed here.
+                throw;
             }
             catch (Exception ex)
             {
