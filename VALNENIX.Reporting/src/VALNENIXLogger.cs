@@ -105,8 +105,7 @@ namespace VALNENIX.Reporting
             foreach (FieldInfo field in fi)
             {
                 string key = field.Name;
-                // The argument is ignored for const (static) fields, so any value works here.
-                int val = (int)field.GetValue(field);
+                int val = (int)field.GetValue(null);
 
                 // Add throws on a duplicate key. Field names within one class are unique, so this
                 // cannot happen here.
@@ -334,11 +333,9 @@ namespace VALNENIX.Reporting
         {
             try
             {
-                string strMsg = null;
-
                 // The message argument is a resource key, not display text. The args are applied
                 // only when a localized format is found.
-                strMsg = m_ResourceManager.GetString(message);
+                string strMsg = m_ResourceManager.GetString(message);
                 if (strMsg != null)
                 {
                     strMsg = string.Format(strMsg, messageArgs);
@@ -546,19 +543,18 @@ namespace VALNENIX.Reporting
         /// </summary>
         private string GetUniqueExceptionLogPath()
         {
-            string uniquePath = "";
             DateTime now = DateTime.Now;
             string datePrefix = now.Day.ToString() + "_" + now.Month.ToString() + "_" + now.Year.ToString() + "_" + now.Ticks.ToString();
 
             string fileName = datePrefix + LOGFILE_FILE_EXTENSTION;
-            uniquePath = Path.Combine( Path.GetTempPath(), fileName );
+            string uniquePath = Path.Combine( Path.GetTempPath(), fileName );
 
             int counter = 0;
             while( File.Exists( uniquePath ) )
             {
                 string prefix = Path.GetFileNameWithoutExtension( uniquePath );
 
-                uniquePath = prefix + LOGFILE_OPEN_BRACKET + Convert.ToString( ++counter ) + LOGFILE_CLOSE_BRACKET + ".txt";
+                uniquePath = prefix + LOGFILE_OPEN_BRACKET + Convert.ToString( ++counter ) + LOGFILE_CLOSE_BRACKET + LOGFILE_FILE_EXTENSTION;
 
                 // Add some randomness if the file already exists
                 if( counter > MAX_FILE_COUNT )
@@ -567,7 +563,7 @@ namespace VALNENIX.Reporting
 
                     int intRandomNumber = myNumerGen.Next();
 
-                    uniquePath = prefix + LOGFILE_OPEN_BRACKET + Convert.ToString( intRandomNumber ) + LOGFILE_CLOSE_BRACKET + ".txt";
+                    uniquePath = prefix + LOGFILE_OPEN_BRACKET + Convert.ToString( intRandomNumber ) + LOGFILE_CLOSE_BRACKET + LOGFILE_FILE_EXTENSTION;
                 }
             }
             return uniquePath;
