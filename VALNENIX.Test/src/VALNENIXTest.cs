@@ -101,8 +101,7 @@ namespace VALNENIX.Test
                 {
                     // Only the first matching type in GetTypes order that is not abstract is
                     // created, and it needs a public parameterless constructor.
-                    IHCATest testHarness = (IHCATest) Activator.CreateInstance(objType);
-                    return testHarness;
+                    return (IHCATest) Activator.CreateInstance(objType);
                 }
             }
 

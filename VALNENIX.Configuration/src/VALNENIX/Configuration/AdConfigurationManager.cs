@@ -178,8 +178,7 @@ namespace VALNENIX.Configuration
         {
             get {
                 // return policy changes as readonly
-                ReadOnlyCollection<IValnenixConfig> roPolicyDef = new ReadOnlyCollection<IValnenixConfig>(m_Configs);
-                return roPolicyDef;
+                return new ReadOnlyCollection<IValnenixConfig>(m_Configs);
             }
         }
 

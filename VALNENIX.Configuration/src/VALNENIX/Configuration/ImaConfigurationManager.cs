@@ -268,7 +268,7 @@ namespace VALNENIX.Configuration
             }
             catch (ExecutionEngineException eex)
             {
-                VALNENIXLogger.Error("Valnenix.Configuration::ExecutionEngineException occured. Message = {0}", eex.Message.ToString());
+                VALNENIXLogger.Error("Valnenix.Configuration::ExecutionEngineException occured. Message = {0}", eex.Message);
                 return;
             }
             catch (ThreadInterruptedException)
@@ -279,7 +279,7 @@ namespace VALNENIX.Configuration
             }
             catch (Exception ex)
             {
-                VALNENIXLogger.Error("Valnenix.Configuration::Exception occured. Message = {0}", ex.Message.ToString());
+                VALNENIXLogger.Error("Valnenix.Configuration::Exception occured. Message = {0}", ex.Message);
                 return;
             }            
             VALNENIXLogger.TraceExit();
@@ -305,8 +305,7 @@ namespace VALNENIX.Configuration
         {
             get
             {
-                ReadOnlyCollection<IValnenixConfig> readonlyconfigs = new ReadOnlyCollection<IValnenixConfig>(m_Configs);
-                return readonlyconfigs;
+                return new ReadOnlyCollection<IValnenixConfig>(m_Configs);
             }
         }
 
