@@ -25,7 +25,7 @@ namespace VALNENIX.Configuration
         List<IValnenixConfig> m_Configs;
         bool m_bEnableValnenix;
         IValnenixConfigManagerCallback m_Callback;
-        Thread m_ConfigChange;
+        Thread m_ConfigChangeThread;
         IImaComValnenixServer m_ImaComServer;
 
         public ImaConfigurationManager()
@@ -33,8 +33,8 @@ namespace VALNENIX.Configuration
             m_Configs = new List<IValnenixConfig>();
             // The watcher thread starts here, before the callback constructor has assigned
             // m_Callback.
-            m_ConfigChange = new Thread(new ThreadStart(WaitForConfigurationChange));
-            m_ConfigChange.Start();
+            m_ConfigChangeThread = new Thread(new ThreadStart(WaitForConfigurationChange));
+            m_ConfigChangeThread.Start();
         }
 
         public ImaConfigurationManager(IValnenixConfigManagerCallback configCallback) : this()
@@ -289,7 +289,7 @@ namespace VALNENIX.Configuration
         {
             try
             {
-                m_ConfigChange.Interrupt();
+                m_ConfigChangeThread.Interrupt();
             }
             catch (Exception e)
             {
